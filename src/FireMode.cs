@@ -1,0 +1,5 @@
+public enum FireMode {
+    Semi,
+    Auto,
+    Burst
+}

@@ -1,0 +1,5 @@
+public enum NPCAction {
+    None,
+    Walking,
+    Attacking
+}
