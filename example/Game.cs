@@ -17,8 +17,8 @@ public class Game {
         Scenes.Controls = InputActionAsset.FromJson(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PlayerControls.inputactions")));
         Scenes.Register();
         SceneManager.LoadScene(0);
-        // The first frame loads Boot, whose start loads Game at the end of the second.
-        Frames(2);
+        // The first frame loads Boot, whose start loads Game at the end of the second; the third starts it.
+        Frames(3);
     }
 
     public bool Running => !Application.isQuitting;
