@@ -69,6 +69,14 @@ namespace UnityEngine {
             dst.Cloned();
         }
 
+        // Serialized arrays, lists and strings of a script are never null, as after the engine loads them.
+        internal static void InitSerialized(Component c) {
+            for (var t = c.GetType(); t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType) && f.GetValue(c) == null && !typeof(Object).IsAssignableFrom(f.FieldType))
+                        f.SetValue(c, f.FieldType == typeof(string) ? "" : f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+        }
+
         static bool Serializable(Type t) {
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
@@ -125,6 +133,7 @@ namespace UnityEngine {
         internal Component AddComponentRaw(Type t) {
             var c = (Component)Activator.CreateInstance(t, true);
             c.go = this;
+            if (c is MonoBehaviour) InitSerialized(c);
             components.Add(c);
             return c;
         }

@@ -123,6 +123,7 @@ namespace UnityEngine {
 
     public static class Physics {
         public const int DefaultRaycastLayers = ~(1 << 2);
+        const int UI = 5;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static HashSet<(Collider, Collider)> touching = new(), triggering = new();
 
@@ -221,8 +222,10 @@ namespace UnityEngine {
         }
 
         static void Move(Rigidbody rb, List<Collider> colliders, float dt, HashSet<(Collider, Collider)> now) {
-            var own = colliders.Where(c => !c.isTrigger && c.attachedRigidbody == rb).ToList();
-            var others = colliders.Where(c => !c.isTrigger && own.Count > 0 && !SameRoot(c, own[0])).ToList();
+            // As the project's layer collision matrix has it, the UI layer's colliders are only for rays.
+            var solid = colliders.Where(c => !c.isTrigger && c.gameObject.layer != UI && Solid(c.bounds)).ToList();
+            var own = solid.Where(c => c.attachedRigidbody == rb).ToList();
+            var others = solid.Where(c => own.Count > 0 && !SameRoot(c, own[0])).ToList();
             var delta = rb.velocity * dt;
             if (own.Count == 0) { rb.transform.position += delta; return; }
             // Sweeps the body's box along its motion so that a fast body stops at the first thing in its way.

@@ -17,6 +17,7 @@ public sealed class Play {
     public Play(params string[] lines) {
         Engine.Out = output;
         Game = new Game();
+        Random.InitState(7);
         Do(lines);
     }
 

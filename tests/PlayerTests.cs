@@ -1,0 +1,150 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Animations;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering.PostProcessing;
+using Xunit;
+
+public class PlayerTests {
+    static Player P => Player.Instance;
+
+    [Fact]
+    public void MoveLookJumpHeadBobAndBodyFollowingTheHead() {
+        var play = Play.Hosted("look 6 0", "wait 0.3", "look 0 0", "wait 0.5");
+        Assert.Equal(9, P.head.localEulerAngles.y, 0.5);
+        Assert.Equal(0, P.body.localEulerAngles.y, 0.5);
+        play.Do("look 6 0", "wait 0.7", "look 0 0", "wait 1");
+        Assert.Equal(30, P.head.localEulerAngles.y, 0.5);
+        Assert.InRange(P.body.localEulerAngles.y, 20, 21);
+
+        var start = P.transform.position;
+        play.Do("move 0 1", "wait 0.5");
+        var bob = P.firstPersonCamera.transform.localPosition.y;
+        play.Do("wait 0.5", "move 0 0");
+        var moved = P.transform.position - start;
+        Assert.NotEqual(0, bob);
+        Assert.Equal(2.5, moved.x, 0.1);
+        Assert.Equal(4.33, moved.z, 0.1);
+
+        play.Do("jump", "wait 0.3");
+        Assert.True(P.transform.position.y > 1.5);
+        play.Do("wait 1.5");
+        Assert.Equal(1, P.transform.position.y, 0.05);
+        Assert.True(P.touchingGrass);
+    }
+
+    [Fact]
+    public void CameraModeSwapsCamerasUiAndLabels() {
+        var play = Play.Hosted("changecameramode", "wait 0.1");
+        var label = Play.Find<LookAtConstraint>("LookAtLabel");
+        var ui = PlayerUI.Instance;
+        Assert.Equal(P.thirdPersonCamera, Camera.main);
+        Assert.Equal("Untagged", P.firstPersonCamera.tag);
+        Assert.Null(ui.transform.parent);
+        Assert.Equal(RenderMode.ScreenSpaceOverlay, ui.GetComponent<Canvas>().renderMode);
+        Assert.Equal(P.thirdPersonCamera.transform, label.GetSource(0).sourceTransform);
+
+        play.Do("changecameramode", "wait 0.1");
+        Assert.Equal(P.firstPersonCamera, Camera.main);
+        Assert.Equal(P.body, ui.transform.parent);
+        Assert.Equal(RenderMode.WorldSpace, ui.GetComponent<Canvas>().renderMode);
+        Assert.Equal(P.firstPersonCamera.transform, label.GetSource(0).sourceTransform);
+    }
+
+    static float PromptAlpha(string item) => Play.Find<Item>(item).GetComponentInChildren<TextHologram>().subtitle.alpha;
+
+    [Fact]
+    public void PickUpPromptShowsWithinReachOnly() {
+        var play = Play.Hosted("wait 1");
+        Assert.Equal(1, PromptAlpha("Apple"), 0.01);
+        Assert.Equal(0, PromptAlpha("Gun"), 0.01);
+        play.Do("pickup", "wait 1");
+        Assert.Equal(0, PromptAlpha("Apple"), 0.01);
+    }
+
+    [Fact]
+    public void PickUpTakesTheNearestItemIntoHandOrStorage() {
+        var play = Play.Hosted("pickup", "wait 0.1");
+        var apple = Play.Find<Apple>("Apple");
+        Assert.Equal(P.Hand.transform, apple.transform.parent);
+        Assert.Equal(7, apple.gameObject.layer);
+        Assert.True(apple.GetComponent<Rigidbody>().isKinematic);
+        Assert.Contains("♪ grab", play.Output);
+
+        play.Do("move -1 0", "wait 0.4", "move 0 0", "pickup");
+        Assert.Contains("[HitText(Clone)] +1 Branch", play.Output);
+        Assert.Equal(InventoryStorage.Instance.transform, Play.Find<Item>("Branch").transform.parent);
+
+        play.Do("move 1 0", "wait 1.4", "move 0 0", "pickup");
+        Assert.Contains("[HitText(Clone)] Your inventory is full!", play.Output);
+        Assert.Null(Play.Find<Gun>("Gun").holder);
+    }
+
+    [Fact]
+    public void DropThrowsTheHeldItemForward() {
+        var play = Play.Hosted("pickup", "wait 0.1", "drop", "wait 2");
+        var apple = Play.Find<Apple>("Apple");
+        Assert.Null(apple.transform.parent);
+        Assert.True(apple.isDropped);
+        Assert.False(apple.GetComponent<Rigidbody>().isKinematic);
+        Assert.Equal(0, apple.gameObject.layer);
+        Assert.True(apple.transform.position.z > 331.5f);
+        Assert.Equal(0.15, apple.transform.position.y, 0.05);
+        Assert.Contains("♪ throw", play.Output);
+    }
+
+    [Fact]
+    public void AppleHealsTwentyAndIsEatenOnTheSecondUse() {
+        var play = Play.Hosted("pickup", "wait 0.1");
+        var apple = Play.Find<Apple>("Apple");
+        P.TakeDamage(50);
+        play.Do("click", "wait 0.1");
+        Assert.Equal(70, P.Health);
+        Assert.True(apple);
+        play.Do("click", "wait 0.1");
+        Assert.Equal(90, P.Health);
+        Assert.False(apple);
+        Assert.Contains("♪ eat", play.Output);
+    }
+
+    [Fact]
+    public void PauseAndResumeThroughTheHeadRayMenu() {
+        var play = Play.Hosted("wait 1", "pause", "wait 1.2");
+        var saturation = Engine.Find<PostProcessVolume>()[0].profile.GetSetting<ColorGrading>().saturation;
+        var menu = P.InteractableMenu.transform;
+        Assert.True(PauseHandler.Paused);
+        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(-100, saturation.value, 0.01);
+        Assert.Equal(0.01, menu.localScale.x, 0.0001);
+        Assert.Equal("Resume", EventSystem.current.currentSelectedGameObject.name);
+
+        play.Do("click", "pause", "wait 1.2");
+        Assert.False(PauseHandler.Paused);
+        Assert.Equal(1, Time.timeScale);
+        Assert.Equal(0, saturation.value, 0.01);
+        Assert.Equal(0, menu.localScale.x);
+        Assert.Null(EventSystem.current.currentSelectedGameObject);
+
+        play.Do("jump", "wait 0.2", "pause", "wait 0.2");
+        Assert.False(PauseHandler.Paused);
+    }
+
+    [Fact]
+    public void DeathScreenThenRespawnLoadsTheMenuAgain() {
+        var play = Play.Hosted("wait 1", "debug.die", "wait 0.5");
+        Assert.Equal(0.1, Time.timeScale, 0.01);
+        play.Do("wait 4");
+        var ui = PlayerUI.Instance.GetComponentsInChildren<TMPro.TextMeshProUGUI>();
+        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(1, ui.First(t => t.name == "DeathTitle").alpha, 0.01);
+        Assert.Equal(1, ui.First(t => t.name == "DeathSubtitle").alpha, 0.01);
+        Assert.Equal("You had 0 XP", ui.First(t => t.name == "DeathXP").text);
+        Assert.True(Play.Find<UnityEngine.UI.Button>("Respawn").IsInteractable());
+
+        play.Do("click", "wait 0.5");
+        Assert.Contains("Respawning!", play.Output);
+        Assert.Single(Engine.Find<MainMenuCanvas>());
+        Assert.False(Player.Instance);
+        Assert.Equal(1, Time.timeScale);
+    }
+}
