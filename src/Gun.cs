@@ -204,6 +204,8 @@ public class Gun : Item, IWeapon {
     UpdateAmmoText(false);
   }
   public void PickUp() {
+    // A gun that started before the player spawned has no input yet.
+    this.input    = Player.Instance?.Input;
     UpdateAmmoText();
   }
   /* Game */

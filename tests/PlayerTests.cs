@@ -141,7 +141,7 @@ public class PlayerTests {
         Assert.Equal("You had 0 XP", ui.First(t => t.name == "DeathXP").text);
         Assert.True(Play.Find<UnityEngine.UI.Button>("Respawn").IsInteractable());
 
-        play.Do("click", "wait 0.5");
+        play.Do("look 0 -6", "wait 0.9", "look 0 0", "click", "wait 0.5");
         Assert.Contains("Respawning!", play.Output);
         Assert.Single(Engine.Find<MainMenuCanvas>());
         Assert.False(Player.Instance);
