@@ -65,6 +65,7 @@ public class NPC : Entity {
             if (item) {
                 item.Drop(weaponHolder);
             }
+            return;
         }
 
         // check records that a weapon lookup was already tried, so an NPC without a weapon stops

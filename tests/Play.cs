@@ -16,8 +16,8 @@ public sealed class Play {
 
     public Play(params string[] lines) {
         Engine.Out = output;
-        Game = new Game();
         Random.InitState(7);
+        Game = new Game();
         Do(lines);
     }
 
