@@ -31,10 +31,10 @@ namespace UnityEngine {
             Time.Reset();
             Application.quitting = false;
             SceneManager.Reset();
-            foreach (var a in gameAssemblies.Append(typeof(Engine).Assembly))
+            foreach (var a in gameAssemblies)
                 foreach (var t in a.GetTypes())
                     foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                        if (!f.IsLiteral && !f.IsInitOnly && t.Namespace != "UnityEngine" && !t.IsGenericTypeDefinition)
+                        if (!f.IsLiteral && !f.IsInitOnly && !t.IsGenericTypeDefinition)
                             f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
         }
 

@@ -40,6 +40,16 @@ public class CombatTests {
     }
 
     [Fact]
+    public void AHitOnAColliderNamedHeadAddsTenAndSoundsCritical() {
+        var play = Holding("Gun", 1.2f);
+        var rock = Play.Find<Rock>("Rock");
+        rock.name = "Head";
+        play.Do("look 0 -6", "wait 0.27", "look 0 0", "click", "wait 0.5");
+        Assert.InRange(rock.Health, 75, 85);
+        Assert.Contains("♪ critical", play.Output);
+    }
+
+    [Fact]
     public void ReloadRefillsUnlessFiringCancelsItAndModesCycle() {
         var play = Holding("Gun", 1.2f);
         var gun = Play.Find<Gun>("Gun");
@@ -150,8 +160,10 @@ public class CombatTests {
         play.Do("wait 0.5");
         Assert.Equal(0, fill.color.a, 0.01);
 
+        play.Clear();
         tree.gainHealthOverTime = true;
         tree.TakeDamage(20);
+        Assert.DoesNotContain("♪ tree hit", play.Output);
         play.Do("wait 6");
         Assert.True(tree.Health >= 100);
 
