@@ -18,7 +18,6 @@ namespace UnityEngine {
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, float at)> destroyQueue = new();
         internal static bool building;
-        internal static Action beforeFrameEnd;
 
         public static void Print(string line) => Out.WriteLine(line);
 
@@ -27,7 +26,6 @@ namespace UnityEngine {
             foreach (var go in objects.ToList()) DestroyNow(go);
             objects.Clear(); invokes.Clear(); coroutines.Clear(); destroyQueue.Clear();
             DOTween.tweens.Clear();
-            beforeFrameEnd = null;
             Time.Reset();
             Application.quitting = false;
             SceneManager.Reset();
@@ -133,7 +131,6 @@ namespace UnityEngine {
             }
             RunTimers();
             DOTween.UpdateAll();
-            beforeFrameEnd?.Invoke();
             EndOfFrame();
         }
 

@@ -1,12 +1,10 @@
 // Stand-in for the Input System (UnityEngine.InputSystem): actions read from an .inputactions JSON file;
 // pressed and released edges last one frame.
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.Json;
 
 namespace UnityEngine.InputSystem {
     public class InputAction {
-        public string name { get; internal set; }
         bool pressed;
         int pressedFrame = -1, releasedFrame = -1;
         Vector2 value;
@@ -28,15 +26,12 @@ namespace UnityEngine.InputSystem {
         public InputAction this[string actionNameOrId] =>
             actions.TryGetValue(actionNameOrId, out var a) ? a : throw new KeyNotFoundException($"Cannot find action '{actionNameOrId}'");
 
-        public IEnumerable<InputAction> All => actions.Values;
-
         public static InputActionAsset FromJson(string json) {
             var asset = new InputActionAsset();
             using var doc = JsonDocument.Parse(json);
             foreach (var map in doc.RootElement.GetProperty("maps").EnumerateArray())
                 foreach (var a in map.GetProperty("actions").EnumerateArray()) {
-                    var name = a.GetProperty("name").GetString();
-                    asset.actions[name] = new InputAction { name = name };
+                    asset.actions[a.GetProperty("name").GetString()] = new InputAction();
                 }
             return asset;
         }

@@ -6,7 +6,6 @@ namespace UnityEngine {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public float magnitude => MathF.Sqrt(x * x + y * y);
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector3 {
@@ -131,7 +130,6 @@ namespace UnityEngine {
             return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
-        public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
     }
 
     public struct Color {
@@ -153,7 +151,6 @@ namespace UnityEngine {
             };
         }
 
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public static class Mathf {

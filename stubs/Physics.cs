@@ -106,7 +106,6 @@ namespace UnityEngine {
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody => collider.attachedRigidbody;
         public Transform transform => rigidbody ? rigidbody.transform : collider.transform;
-        public GameObject gameObject => collider.gameObject;
         public Vector3 impulse { get; internal set; }
         public ContactPoint GetContact(int index) => contact;
     }
@@ -114,10 +113,8 @@ namespace UnityEngine {
     public struct RaycastHit {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public float distance { get; internal set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
         public override string ToString() => collider ? $"Hit {collider.name} at {point}" : "No hit";
     }
 
@@ -145,7 +142,7 @@ namespace UnityEngine {
                 if (!InMask(c, layerMask) || !Solid(b)) continue;
                 if (RayBox(ray.origin, ray.direction, b, out var t, out var n) && t <= best) {
                     best = t;
-                    hitInfo = new RaycastHit { point = ray.origin + ray.direction * t, normal = n, distance = t, collider = c };
+                    hitInfo = new RaycastHit { point = ray.origin + ray.direction * t, normal = n, collider = c };
                 }
             }
             return hitInfo.collider != null;
@@ -189,8 +186,7 @@ namespace UnityEngine {
         internal static void Simulate(float dt) {
             var colliders = All();
             var now = new HashSet<(Collider, Collider)>();
-            var bodies = colliders.Select(c => c.attachedRigidbody).Where(r => r && !r.isKinematic).Distinct().ToList();
-            foreach (var rb in bodies) {
+            foreach (var rb in Engine.Find<Rigidbody>().Where(r => !r.isKinematic)) {
                 if (!rb) continue;
                 if (rb.useGravity) rb.velocity += gravity * dt;
                 if (rb.constraints == RigidbodyConstraints.None && rb.angularVelocity != Vector3.zero)
