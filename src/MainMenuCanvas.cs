@@ -37,6 +37,12 @@ public class MainMenuCanvas : MonoBehaviour
         Player.PlayerSpawned += Spawned;
     }
 
+    void OnDisable()
+    {
+        // The event is static and outlives this menu, which a respawn loads anew.
+        Player.PlayerSpawned -= Spawned;
+    }
+
     void Spawned(Player obj)
     {
         // Destroys the parent, so the whole menu hierarchy goes, not just this component.

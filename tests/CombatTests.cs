@@ -201,13 +201,13 @@ public class CombatTests {
         var ragdoll = Play.Find<Ragdoll>("Ragdoll");
         var torso = ragdoll.transform.Find("Torso");
         Assert.True(torso.GetComponent<Rigidbody>().isKinematic);
-        ragdoll.ToggleRagdoll();
+        play.Do("button Ragdoll");
         Assert.False(ragdoll.GetComponent<Animator>().enabled);
         play.Do("wait 2");
         Assert.Equal(0.5, torso.position.y, 0.05);
         Assert.Equal(1, Count(play.Output, "♪ impact"));
         Assert.InRange(ragdoll.GetComponent<AudioSource>().volume, 0.25f, 0.75f);
-        ragdoll.ToggleRagdoll();
+        play.Do("button Ragdoll");
         Assert.True(torso.GetComponent<Rigidbody>().isKinematic);
     }
 }

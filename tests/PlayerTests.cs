@@ -146,5 +146,11 @@ public class PlayerTests {
         Assert.Single(Engine.Find<MainMenuCanvas>());
         Assert.False(Player.Instance);
         Assert.Equal(1, Time.timeScale);
+
+        play.Clear();
+        play.Do("type IP 127.0.0.1", $"type Port {Play.FreePort()}", "button Host", "wait 0.5");
+        Assert.True(Player.Instance);
+        Assert.Empty(Engine.Find<MainMenuCanvas>());
+        Assert.DoesNotContain("Exception", play.Output);
     }
 }
