@@ -6,8 +6,7 @@ using System.Linq;
 
 namespace UnityEngine {
     public class Camera : Behaviour {
-        public static Camera main => Engine.LiveObjects().Where(g => g.tag == "MainCamera")
-            .SelectMany(g => g.components).OfType<Camera>().FirstOrDefault(c => c.enabled);
+        public static Camera main => Engine.Find<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
     }
 
     public class Light : Behaviour { }

@@ -58,7 +58,7 @@ namespace UnityEngine {
         internal static IEnumerable<GameObject> LiveObjects() => objects.Where(g => g.Live);
 
         static List<MonoBehaviour> Scripts() =>
-            LiveObjects().SelectMany(g => g.components).OfType<MonoBehaviour>().Where(m => m.enabled && m.awoken).ToList();
+            Find<MonoBehaviour>().Where(m => m.enabled && m.awoken).ToList();
 
         internal static void AwakeHierarchy(GameObject go) {
             if (!go.Live || building) return;
@@ -125,7 +125,7 @@ namespace UnityEngine {
             }
             StartPending();
             foreach (var m in Scripts()) Send(m, "Update", null);
-            foreach (var b in LiveObjects().SelectMany(g => g.components).OfType<Behaviour>().Where(b => b.enabled).ToList()) {
+            foreach (var b in Find<Behaviour>().Where(b => b.enabled).ToList()) {
                 try { b.Tick(); }
                 catch (Exception e) { Debug.LogException(e); }
             }

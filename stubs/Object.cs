@@ -99,8 +99,7 @@ namespace UnityEngine {
             if (obj) Engine.ScheduleDestroy(obj, Time.time + t);
         }
 
-        public static T FindObjectOfType<T>() where T : Object =>
-            Engine.LiveObjects().SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => Engine.Find<T>().FirstOrDefault();
     }
 
     public class ScriptableObject : Object {

@@ -124,7 +124,7 @@ namespace UnityEngine {
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static HashSet<(Collider, Collider)> touching = new(), triggering = new();
 
-        static List<Collider> All() => Engine.LiveObjects().SelectMany(g => g.components).OfType<Collider>().Where(c => c.enabled).ToList();
+        static List<Collider> All() => Engine.Find<Collider>().Where(c => c.enabled).ToList();
         static bool Solid(Bounds b) => b.size.x > 0 && b.size.y > 0 && b.size.z > 0;
         static bool InMask(Collider c, int mask) => (mask & 1 << c.gameObject.layer) != 0;
 

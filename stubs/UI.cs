@@ -22,18 +22,15 @@ namespace UnityEngine.Events {
 }
 
 namespace UnityEngine.UI {
+    using DG.Tweening;
     using UnityEngine.Events;
 
     public class Graphic : Behaviour {
         public virtual Color color { get; set; } = Color.white;
         public RectTransform rectTransform => transform as RectTransform;
 
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) {
-            var start = color.a;
-            DG.Tweening.DOTween.Run(this, duration, ignoreTimeScale, () => p => color = WithAlpha(start + (alpha - start) * p));
-        }
-
-        Color WithAlpha(float a) { var c = color; c.a = a; return c; }
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) =>
+            this.DOFade(alpha, duration).SetUpdate(ignoreTimeScale);
     }
 
     public class Image : Graphic { }
