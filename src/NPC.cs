@@ -77,6 +77,7 @@ public class NPC : Entity {
             check = true;
             if (weaponHolder.childCount <= 0) return;
             weapon = weaponHolder.GetChild(0)?.GetComponent<IWeapon>();
+            item = weapon as Item;
         }
 
         var attackRange = 2f;

@@ -43,14 +43,22 @@ public class WorldTests {
         Assert.NotEqual(start, npc.transform.position);
         Assert.True(Vector3.Distance(start, npc.transform.position) < 5 * 1.5f);
 
+        // Hurt within a gun's range, it fires at once: the first shot leaves from the gun in its hand, at the player.
+        npc.transform.position = P.transform.position + new Vector3(-6, 0, 8);
         npc.TakeDamage(10, P);
-        for (int i = 0; i < 50 && gun.transform.parent != npc.Hand.transform; i++) play.Do("wait 0.1");
+        var shot = Engine.Find<Bullet>().Single();
         Assert.Equal(npc.Hand.transform, gun.transform.parent);
+        Assert.True(Vector3.Distance(gun.transform.Find("tip").position, shot.transform.position) < 0.01f);
+        Assert.True(Vector3.Dot(shot.transform.up, (P.transform.position - shot.transform.position).normalized) > 0.9f);
+
+        // The player steps out of range: the NPC chases to a gun's range and keeps shooting, never at itself.
+        P.transform.position += new Vector3(10, 0, 0);
+        play.Do("wait 2");
         Assert.True(Vector3.Distance(npc.transform.position, P.transform.position) <= 15);
-        play.Do("wait 1.5");
         Assert.True(gun.bot);
         Assert.True(P.Health < 100);
         Assert.Contains("♪ fire", play.Output);
+        Assert.Equal(90, npc.Health);
 
         npc.transform.position = P.transform.position + new Vector3(-5, 0, 0);
         P.TakeDamage(1000);
