@@ -79,7 +79,9 @@ public class Game {
         var player = Player.Instance;
         if (player) {
             var held = player.Hand.transform.childCount > 0 ? player.Hand.transform.GetChild(0).name : "nothing";
-            Engine.Print($"player {player.transform.position} health {player.Health:0.#} xp {player.XP} held {held} paused {PauseHandler.Paused} timescale {Time.timeScale:0.##}");
+            var bar = Engine.Find<Slider>().First(s => s.name == "HealthBar").value;
+            var damage = Engine.Find<Image>().First(i => i.name == "DamageIndicator").color.a;
+            Engine.Print($"player {player.transform.position} health {player.Health:0.#} xp {player.XP} held {held} paused {PauseHandler.Paused} timescale {Time.timeScale:0.##} bar {bar:0.00} damage {damage:0.00}");
         }
         foreach (var e in Engine.Find<Entity>().Where(e => e != player)) Engine.Print($"entity {e.name} {e.transform.position} health {e.Health:0.#}");
     }

@@ -44,7 +44,9 @@ public class CombatTests {
         var play = Holding("Gun", 1.2f);
         var rock = Play.Find<Rock>("Rock");
         rock.name = "Head";
-        play.Do("look 0 -6", "wait 0.27", "look 0 0", "click", "wait 0.5");
+        // A close shot, some 20 degrees down: nothing of the player's own HUD stands in its way.
+        rock.transform.position = P.transform.position + new Vector3(0, -0.5f, 2.5f);
+        play.Do("look 0 -6", "wait 0.67", "look 0 0", "click", "wait 0.5");
         Assert.InRange(rock.Health, 75, 85);
         Assert.Contains("♪ critical", play.Output);
     }

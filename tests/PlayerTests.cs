@@ -25,6 +25,8 @@ public class PlayerTests {
         Assert.NotEqual(0, bob);
         Assert.Equal(2.5, moved.x, 0.1);
         Assert.Equal(4.33, moved.z, 0.1);
+        var marker = P.transform.Find("PlayerDirection").position - P.transform.position;
+        Assert.True(Vector3.Distance(new Vector3(0.5f, 0, 0.866f), marker) < 0.01f);
 
         play.Do("jump", "wait 0.3");
         Assert.True(P.transform.position.y > 1.5);
@@ -98,8 +100,9 @@ public class PlayerTests {
         var play = Play.Hosted("pickup", "wait 0.1");
         var apple = Play.Find<Apple>("Apple");
         P.TakeDamage(50);
-        play.Do("click", "wait 0.1");
+        play.Do("click", "wait 0.1", "state");
         Assert.Equal(70, P.Health);
+        Assert.Contains("bar 0.70 damage 0.30\n", play.Output);
         Assert.True(apple);
         play.Do("click", "wait 0.1");
         Assert.Equal(90, P.Health);
@@ -141,7 +144,7 @@ public class PlayerTests {
         Assert.Equal("You had 0 XP", ui.First(t => t.name == "DeathXP").text);
         Assert.True(Play.Find<UnityEngine.UI.Button>("Respawn").IsInteractable());
 
-        play.Do("look 0 -6", "wait 0.9", "look 0 0", "click", "wait 0.5");
+        play.Do("look 0 -6", "wait 1.75", "look 0 0", "click", "wait 0.5");
         Assert.Contains("Respawning!", play.Output);
         Assert.Single(Engine.Find<MainMenuCanvas>());
         Assert.False(Player.Instance);
