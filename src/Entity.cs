@@ -95,7 +95,7 @@ public abstract class Entity : MonoBehaviour
     {
         // A child named "height" overrides the collider-based height.
         Transform cached = t.Find("height");
-        if (cached) return cached.position.y;
+        if (cached) return cached.position.y - t.position.y;
 
         Collider col = t.GetComponent<Collider>();
 
@@ -106,8 +106,8 @@ public abstract class Entity : MonoBehaviour
 
         float min = col.bounds.min.y;
         float size = col.bounds.size.y;
-        // This is the world-space middle of the collider bounds, not an offset from t.
-        float y = (size / 2) + min;
+        // The middle of the collider bounds, as a height above t.
+        float y = (size / 2) + min - t.position.y;
 
         Debug.DrawLine(t.position, t.position + new Vector3(0f, y, 0f), Color.red, 1);
 
@@ -130,6 +130,8 @@ public abstract class Entity : MonoBehaviour
             // At full health the bar is animated out but kept, so it is reused on later damage.
             healthbar.Animate(0, 0.25f, false);
         }
+        // The kept bar is animated in again once health drops below max.
+        else if (Health < maxHealth) healthbar.Animate(1, 0.25f, false);
         if (healthbar == null) return;
         healthbar.UpdateHealthbar(Health / maxHealth, 0.25f);
     }

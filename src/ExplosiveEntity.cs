@@ -55,10 +55,9 @@ public class ExplosiveEntity : Entity
             float distance = Vector3.Distance(transform.position, col.transform.position);
             // Damage falls off linearly: 30 per unit inside the radius, so 2 units from the centre
             // with radius 5 gives 90.
-            float factor = Mathf.Abs(-distance + hitRadius) * 30;
-            // This returns from Explode entirely, skipping the effect spawn and self-destruction
-            // below.
-            if (factor <= 0) return;
+            float factor = (-distance + hitRadius) * 30;
+            // A centre at or beyond the radius takes no damage; the rest are still hit.
+            if (factor <= 0) continue;
             // Passing this entity as attacker triggers the target's attacker-aware damage
             // handling.
             entity.TakeDamage(factor, this);

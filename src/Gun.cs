@@ -165,7 +165,7 @@ public class Gun : Item, IWeapon {
     // Firing mid-reload clears reloading, which abandons this coroutine without refilling.
     if(!reloading || tag != reloadingTag) yield break;
     ammo = maxAmmo;
-    stopReloading(delayTime);
+    stopReloading(true);
 	}
   public override void HandAnimationEvent(string eventName) {
     base.HandAnimationEvent(eventName);
@@ -189,7 +189,7 @@ public class Gun : Item, IWeapon {
   public void stopReloading(bool last = false) {
     // The sound is kept only when the reload finished normally, so a cancelled reload cuts its
     // sound off.
-    if(!last) AudioSource.Stop();
+    if(!last && AudioSource) AudioSource.Stop();
     if(holder?.Hand) holder.Hand.Animator.SetBool("isReloading", false);
     if(gunAnimator) gunAnimator.SetBool("isShooting", false);
     this.reloading = false;
@@ -317,7 +317,7 @@ public class Gun : Item, IWeapon {
     var hitDamage               = Random.Range(damage - (damage / 2), damage + (damage / 2));
     if(hitObject.name == "Head") {
       hitDamage                += 10;
-      if(!bot)
+      if(!bot && AudioSource)
         AudioSource.PlayOneShot(PrefabHolder.Instance.criticalSound, 1);
     }
     entity.TakeDamage(hitDamage, holder);
@@ -326,10 +326,10 @@ public class Gun : Item, IWeapon {
 
     if(entity.died) {
       Debug.Log("Entity killed!");
-      AudioSource.PlayOneShot(PrefabHolder.Instance.killSound, 1);
+      if(AudioSource) AudioSource.PlayOneShot(PrefabHolder.Instance.killSound, 1);
     }
     // Hit
-    AudioSource.PlayOneShot(PrefabHolder.Instance.hitSound, 1);
+    if(AudioSource) AudioSource.PlayOneShot(PrefabHolder.Instance.hitSound, 1);
     // Hitmarker
     if(hitText) {
       var limit                 = 0.5f;

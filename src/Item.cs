@@ -99,8 +99,9 @@ public class Item : MonoBehaviour {
         var force = (hand.forward + hand.transform.up) * 5;
         holder = null;
         transform.SetParent(newParent);
-        // holder is already null here, so this turns physics on and enables the collider.
-        rb.isKinematic = !isDropped;
+        // holder is already null here, so this turns physics on, unless keepStill, and enables
+        // the collider.
+        rb.isKinematic = keepStill || !isDropped;
         coll.enabled = isDropped;
         SetLayer(transform, LayerMask.NameToLayer("Default"));
 

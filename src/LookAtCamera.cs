@@ -23,6 +23,10 @@ public class LookAtCamera : MonoBehaviour {
         UpdateFromCameraMode();
     }
 
+    private void OnDestroy() {
+        // The event is static and outlives this object, which a scene change destroys.
+        Player.PlayerSpawned -= Spawn;
+    }
 
     private void Spawn(Player player) {
         this.player = player;

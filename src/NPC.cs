@@ -30,13 +30,13 @@ public class NPC : Entity {
         if (died) return;
         if (currentAction == NPCAction.None) Walk();
         else if (currentAction == NPCAction.Walking) {
-            // Once the path is complete the NPC is idle again, so the next Update picks a new
-            // wander target.
-            if (agent.pathStatus == NavMeshPathStatus.PathComplete) {
+            // Once the wander target is reached the NPC is idle again, so the next Update picks a
+            // new one.
+            if (!agent.pathPending && agent.remainingDistance <= 0.1f) {
                 currentAction = NPCAction.None;
             }
         }
-        else if (currentAction == NPCAction.Attacking && focusedEntity) {
+        else if (currentAction == NPCAction.Attacking) {
             Attack(focusedEntity);
         }
     }
@@ -58,10 +58,10 @@ public class NPC : Entity {
 
     private void Attack(Entity entity) {
         var item = weapon as Item;
-        if (entity.died) {
+        if (!entity || entity.died) {
             focusedEntity = null;
             currentAction = NPCAction.None;
-            // When the target dies, the held weapon goes back to the weapon holder.
+            // When the target dies or is gone, the held weapon goes back to the weapon holder.
             if (item) {
                 item.Drop(weaponHolder);
             }

@@ -30,6 +30,11 @@ public class PauseHandler : MonoBehaviour {
         if (volume) color = volume.profile.GetSetting<ColorGrading>();
     }
 
+    private void OnDestroy() {
+        // The event is static and outlives this handler, which a respawn loads anew.
+        Player.PlayerSpawned -= PlayerSpawned;
+    }
+
     public float LastAction => lastAction;
 
     public bool Pause(bool soft = false) {
@@ -39,18 +44,21 @@ public class PauseHandler : MonoBehaviour {
         // this limit and the time and colour change.
         if (!soft && Time.unscaledTime <= lastAction + 1) return false;
         lastAction = Time.unscaledTime;
+        // Set before the event, so its listeners read the new status.
+        paused = true;
         PauseStatusChanged?.Invoke();
         Player.Instance.Paused();
         canvas.enabled = true;
+        // A shrink still running from the last resume must not close the menu once it ends.
+        canvas.transform.DOKill();
         canvas.transform.DOScale(Vector3.one * 0.01f, 0.5f).SetUpdate(true);
 
         if (!soft) {
             // SetUpdate(true) runs tweens on unscaled time, so they keep moving while time scale
             // falls to zero.
             DOTween.To(y => Time.timeScale = y, Time.timeScale, 0, 1).SetUpdate(true);
-            DOTween.To(x => color.saturation.value = x, color.saturation.value, -100, 1).SetUpdate(true);
+            if (color != null) DOTween.To(x => color.saturation.value = x, color.saturation.value, -100, 1).SetUpdate(true);
         }
-        paused = true;
         return true;
     }
 
@@ -59,6 +67,7 @@ public class PauseHandler : MonoBehaviour {
         if (!paused) return false;
         if (!soft && Time.unscaledTime <= lastAction + 1) return false;
         lastAction = Time.unscaledTime;
+        paused = false;
 
         PauseStatusChanged?.Invoke();
         // The canvas is turned off only after its shrink finishes, so the menu closes visibly.
@@ -72,10 +81,8 @@ public class PauseHandler : MonoBehaviour {
             Cursor.visible = false;
             Cursor.lockState = CursorLockMode.Locked;
             DOTween.To(y => Time.timeScale = y, Time.timeScale, 1, 1).SetUpdate(true);
-            DOTween.To(x => color.saturation.value = x, color.saturation.value, 0, 1).SetUpdate(true);
+            if (color != null) DOTween.To(x => color.saturation.value = x, color.saturation.value, 0, 1).SetUpdate(true);
         }
-
-        paused = false;
 
         return true;
     }

@@ -113,12 +113,11 @@ public class Player : Entity
         Cursor.lockState = CursorLockMode.Locked;
         Cursor.visible = false;
         volume = FindObjectOfType<PostProcessVolume>();
-        // color is only assigned when a volume exists, yet Died tweens its saturation
-        // unconditionally.
+        // color is only assigned when a volume exists, so Died tweens its saturation only then.
         if (volume) color = volume.profile.GetSetting<ColorGrading>();
 
-        // Seeds the pause memory with the starting camera mode.
-        wasOnThirdPersonBeforePausing = thirdPersonTest;
+        // The pause memory starts clear: only a pause in third person sets it.
+        wasOnThirdPersonBeforePausing = false;
 
         if (playerDirection) playerDirection.position = transform.position;
 
@@ -397,7 +396,7 @@ public class Player : Entity
         TimeHandler.Instance.TweenTimeScale(.1f, .1f);
         TimeHandler.Instance.TweenTimeScale(1, 1).SetDelay(1);
         TimeHandler.Instance.TweenTimeScale(0, 1).SetDelay(2);
-        DOTween.To(x => color.saturation.value = x, color.saturation.value, -100, 1f).SetUpdate(true);
+        if (color != null) DOTween.To(x => color.saturation.value = x, color.saturation.value, -100, 1f).SetUpdate(true);
         // Constraints are cleared so the explosion force can tumble the body.
         rb.constraints = RigidbodyConstraints.None;
         rb.AddExplosionForce(500, transform.position + new Vector3(0, -1, 0) + transform.forward, 500);

@@ -128,9 +128,8 @@ public class Stick : Item, IWeapon {
 
             var distance = Vector3.Distance(tip.position, col.transform.position);
             // Damage is 30 per unit of distance inside the radius plus 1 to 5. With radius 2, a
-            // target 0.5 away takes 45 plus 1 to 5. Because of Abs, a centre 2.5 away still gives
-            // 15 plus 1 to 5.
-            var damage = Mathf.Abs(-distance + hitRadius) * 30f + UnityEngine.Random.Range(1f, 5f);
+            // target 0.5 away takes 45 plus 1 to 5; past the radius it falls below zero.
+            var damage = (-distance + hitRadius) * 30f + UnityEngine.Random.Range(1f, 5f);
 
             var critDmg = false;
             // Reads the local player even when a bot swings; while touchingGrass is false, damage
@@ -140,7 +139,7 @@ public class Stick : Item, IWeapon {
                 damage += UnityEngine.Random.Range(1f, 5f);
             }
 
-            // Always true as written, since the random term is at least 1.
+            // False for a centre far enough past the radius.
             if (damage > 0) {
                 // ClosestPoint only works on primitive and convex mesh colliders, so other
                 // colliders fall back to their origin.
@@ -164,8 +163,8 @@ public class Stick : Item, IWeapon {
                 var point = didHit ? raycastHit.point : p;
                 var look = didHit ? raycastHit.normal : transform.position;
 
-                var particle = Instantiate(PrefabHolder.Instance.bloodParticles, raycastHit.point,
-                    Quaternion.LookRotation(raycastHit.normal));
+                var particle = Instantiate(PrefabHolder.Instance.bloodParticles, point,
+                    Quaternion.LookRotation(look));
                 particle.transform.SetParent(col.transform);
                 
                 Debug.DrawLine(tip.position, col.bounds.center, Color.magenta, 3f);

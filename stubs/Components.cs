@@ -77,15 +77,14 @@ namespace UnityEngine {
 }
 
 namespace UnityEngine.AI {
-    public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
-
     public class NavMeshAgent : Behaviour {
         public float speed { get; set; } = 3.5f;
         Vector3? destination;
 
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
         public float remainingDistance => destination.HasValue ? Flat(destination.Value - transform.position).magnitude : 0;
-        public NavMeshPathStatus pathStatus => destination.HasValue ? NavMeshPathStatus.PathPartial : NavMeshPathStatus.PathComplete;
+        // Paths are found at once.
+        public bool pathPending => false;
 
         static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
 

@@ -166,12 +166,19 @@ namespace UnityEngine {
             if (obj is GameObject go) {
                 if (go.Live) Disable(go);
                 foreach (var child in go.transform.children.ToList()) DestroyNow(child.gameObject);
-                foreach (var c in go.components) { c.destroyed = true; c.OnRemoved(); }
+                foreach (var c in go.components) {
+                    if (c is MonoBehaviour m && m.awoken) Send(m, "OnDestroy", null);
+                    c.destroyed = true;
+                    c.OnRemoved();
+                }
                 go.transform.SetParent(null, false);
                 objects.Remove(go);
             }
             else if (obj is Component c) {
-                if (c is MonoBehaviour m && m.enabled && m.awoken && c.go.Live) Send(m, "OnDisable", null);
+                if (c is MonoBehaviour m && m.awoken) {
+                    if (m.enabled && c.go.Live) Send(m, "OnDisable", null);
+                    Send(m, "OnDestroy", null);
+                }
                 c.go.components.Remove(c);
                 c.OnRemoved();
             }

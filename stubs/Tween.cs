@@ -75,6 +75,10 @@ namespace DG.Tweening {
     }
 
     public static class ShortcutExtensions {
+        public static void DOKill(this Component target) {
+            foreach (var t in DOTween.tweens) if (t.target == target) t.Kill();
+        }
+
         public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
             DOTween.Run(target, duration, false, () => {
                 var start = target.color.a;

@@ -86,6 +86,12 @@ public class CombatTests {
         Assert.InRange(rock.Health, 100 - 65 - 5, 100 - 15);
         Assert.Contains("♪ rock hit", play.Output);
 
+        // A tall target that reaches into the swing while its centre lies past the radius takes nothing.
+        var tree = Play.Find<Tree>("Tree");
+        tree.transform.position = Play.Find<Stick>("Stick").transform.Find("tip").position + new Vector3(0, 2.5f, 0);
+        play.Do("click", "wait 0.5");
+        Assert.Equal(100, tree.Health);
+
         play.Do("drop", "wait 2");
         var stick = Play.Find<Stick>("Stick");
         stick.GetComponent<Rigidbody>().isKinematic = true;
@@ -137,8 +143,12 @@ public class CombatTests {
         apple.transform.position = barrel.transform.position + new Vector3(0, 3, 0);
         play.Do("wait 1.5");
         Assert.InRange(barrel.Health, 91, 95);
+        // A collider that reaches into the radius while its centre lies past it takes nothing; the rest still go off.
+        var rock = Play.Find<Rock>("Rock");
+        rock.transform.position = barrel.transform.position + new Vector3(5.3f, 0, 0);
         barrel.TakeDamage(barrel.Health);
         play.Do("wait 0.1");
+        Assert.Equal(100, rock.Health);
         Assert.False(barrel);
         Assert.False(barrel2);
         Assert.Equal(2, Count(play.Output, "♪ explosion"));
@@ -152,6 +162,8 @@ public class CombatTests {
         Assert.Contains("♪ tree hit", play.Output);
         play.Do("wait 0.5");
         var bar = tree.GetComponentInChildren<Healthbar>();
+        // One unit above the middle of the tree's collider, which stands 2 units up.
+        Assert.Equal(3, bar.transform.position.y, 0.01);
         var fill = bar.GetComponentsInChildren<UnityEngine.UI.Image>()[0];
         Assert.Equal(1, fill.color.a, 0.01);
         Assert.Equal(0.7, fill.rectTransform.localScale.x, 0.01);
@@ -166,6 +178,8 @@ public class CombatTests {
         tree.gainHealthOverTime = true;
         tree.TakeDamage(20);
         Assert.DoesNotContain("♪ tree hit", play.Output);
+        play.Do("wait 0.5");
+        Assert.Equal(1, fill.color.a, 0.01);
         play.Do("wait 6");
         Assert.True(tree.Health >= 100);
 

@@ -51,6 +51,19 @@ public class PlayerTests {
         Assert.Equal(P.body, ui.transform.parent);
         Assert.Equal(RenderMode.WorldSpace, ui.GetComponent<Canvas>().renderMode);
         Assert.Equal(P.firstPersonCamera.transform, label.GetSource(0).sourceTransform);
+
+        // Pausing in third person looks at the menu in first person; resuming goes back.
+        play.Do("changecameramode", "wait 1", "pause", "wait 0.1");
+        Assert.Equal(P.firstPersonCamera, Camera.main);
+        play.Do("wait 1", "pause", "wait 0.1");
+        Assert.Equal(P.thirdPersonCamera, Camera.main);
+
+        // Started in third person and turned to first, pausing stays in first person.
+        play = new Play("type IP 127.0.0.1", $"type Port {Play.FreePort()}");
+        Unity.Netcode.NetworkManager.Singleton.PlayerPrefab.GetComponent<Player>().thirdPersonTest = true;
+        play.Do("button Host", "wait 1", "changecameramode", "wait 0.5", "pause", "wait 0.1");
+        Assert.True(PauseHandler.Paused);
+        Assert.Equal(P.firstPersonCamera, Camera.main);
     }
 
     static float PromptAlpha(string item) => Play.Find<Item>(item).GetComponentInChildren<TextHologram>().subtitle.alpha;
@@ -151,9 +164,13 @@ public class PlayerTests {
         Assert.Equal(1, Time.timeScale);
 
         play.Clear();
-        play.Do("type IP 127.0.0.1", $"type Port {Play.FreePort()}", "button Host", "wait 0.5");
+        // This time the scene has no post-process volume: death still frees the body.
+        Object.Destroy(Engine.Find<PostProcessVolume>()[0].gameObject);
+        play.Do("wait 0.1", "type IP 127.0.0.1", $"type Port {Play.FreePort()}", "button Host", "wait 0.5");
         Assert.True(Player.Instance);
         Assert.Empty(Engine.Find<MainMenuCanvas>());
+        play.Do("debug.die", "wait 0.1");
+        Assert.Equal(RigidbodyConstraints.None, P.GetComponent<Rigidbody>().constraints);
         Assert.DoesNotContain("Exception", play.Output);
     }
 }

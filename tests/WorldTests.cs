@@ -42,6 +42,11 @@ public class WorldTests {
         play.Do("wait 1");
         Assert.NotEqual(start, npc.transform.position);
         Assert.True(Vector3.Distance(start, npc.transform.position) < 5 * 1.5f);
+        // It keeps its wander target until it gets there: the distance left falls at its speed.
+        var agent = npc.GetComponent<UnityEngine.AI.NavMeshAgent>();
+        var left = agent.remainingDistance;
+        play.Do("wait 0.1");
+        Assert.Equal(left - 0.35f, agent.remainingDistance, 0.02);
 
         // Hurt within a gun's range, it fires at once: the first shot leaves from the gun in its hand, at the player.
         npc.transform.position = P.transform.position + new Vector3(-6, 0, 8);
@@ -64,9 +69,21 @@ public class WorldTests {
         P.TakeDamage(1000);
         play.Do("wait 0.5");
         Assert.Equal(holder, gun.transform.parent);
+        var rest = gun.transform.localPosition;
         play.Do("wait 1");
         Assert.Equal(holder, gun.transform.parent);
         Assert.Null(gun.holder);
+        // The gun is set to keep still: it stays where it was put back.
+        Assert.Equal(rest, gun.transform.localPosition);
+
+        // A target that is gone, as a grenade is once it goes off, ends the fight too.
+        var barrel = Play.Find<ExplosiveEntity>("Barrel");
+        barrel.transform.position = npc.transform.position + new Vector3(0, 0, 5);
+        npc.TakeDamage(1, barrel);
+        Assert.Equal(npc.Hand.transform, gun.transform.parent);
+        Object.Destroy(barrel.gameObject);
+        play.Do("wait 0.2");
+        Assert.Equal(holder, gun.transform.parent);
 
         npc.TakeDamage(1000);
         Assert.True(npc.died);
