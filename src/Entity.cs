@@ -94,8 +94,8 @@ public abstract class Entity : MonoBehaviour
     public static float GetY(Transform t)
     {
         // A child named "height" overrides the collider-based height.
-        Transform cached = t.Find("height");
-        if (cached) return cached.position.y - t.position.y;
+        Transform height = t.Find("height");
+        if (height) return height.position.y - t.position.y;
 
         Collider col = t.GetComponent<Collider>();
 

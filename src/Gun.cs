@@ -241,11 +241,11 @@ public class Gun : Item, IWeapon {
     }
 
     // Fire flame / light
-    var muzzleFlashLight2    = Instantiate(PrefabHolder.Instance.muzzleFlashLight);
-    muzzleFlashLight2.transform.position    = gunTip.position;
+    var muzzleFlashLight     = Instantiate(PrefabHolder.Instance.muzzleFlashLight);
+    muzzleFlashLight.transform.position     = gunTip.position;
     // Parented to the gun so the flash follows it during its 0.1 second life.
-    muzzleFlashLight2.transform.parent      = this.transform;
-    Destroy(muzzleFlashLight2.gameObject, 0.1f);
+    muzzleFlashLight.transform.parent       = this.transform;
+    Destroy(muzzleFlashLight.gameObject, 0.1f);
 
     // Play sounds
     if(AudioSource) AudioSource.PlayOneShot(PrefabHolder.Instance.fireSound);
@@ -348,8 +348,8 @@ public class Gun : Item, IWeapon {
       text.transform.rotation   = Quaternion.LookRotation(dirOrigin);
     
       // Same red-to-green hue as the ammo text, from the target's remaining health.
-      var health                = (entity.Health * 120 / entity.MaxHealth) / 360;
-      text.text.color           = Color.HSVToRGB(Mathf.Clamp(health, 0, 1), 1, 1);
+      var hue                   = (entity.Health * 120 / entity.MaxHealth) / 360;
+      text.text.color           = Color.HSVToRGB(Mathf.Clamp(hue, 0, 1), 1, 1);
     }
   }
 }

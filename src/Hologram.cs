@@ -18,7 +18,7 @@ public class Hologram : MonoBehaviour
         NetworkManager.Singleton.OnClientConnectedCallback -= OnConnect;
     }
 
-    void OnConnect(ulong wtfIsThisValue)
+    void OnConnect(ulong clientId)
     {
         if (transform == null) return;
         // Scale 0.01 makes the hologram visible once any client connects; Awake hid it by zeroing

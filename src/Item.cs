@@ -65,7 +65,7 @@ public class Item : MonoBehaviour {
         // Hides the prompt once the item is held or the player has died, and clears the flag so it
         // can show again after a later drop.
         if (!isDropped  && isCloseStatus || Player.Instance.died) {
-            textHologram.UpdateThing(false);
+            textHologram.UpdateVisibility(false);
             isCloseStatus = false;
         }
 
@@ -78,7 +78,7 @@ public class Item : MonoBehaviour {
         // The prompt is toggled only on a change of state, not every physics step.
         if (isCloseStatus != isClose) {
             isCloseStatus = isClose;
-            textHologram.UpdateThing(isClose);
+            textHologram.UpdateVisibility(isClose);
         }
 
 

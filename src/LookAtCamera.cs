@@ -39,10 +39,10 @@ public class LookAtCamera : MonoBehaviour {
         // The constraint may have no sources yet; a default one is added so that index 0 can be
         // written.
         if (lookAtConstraint.sourceCount <= 0) lookAtConstraint.AddSource(default);
-        var pos = lookAtConstraint.GetSource(0);
-        pos.weight = 1;
-        pos.sourceTransform = Camera.main.transform;
-        lookAtConstraint.SetSource(0, pos);
+        var source = lookAtConstraint.GetSource(0);
+        source.weight = 1;
+        source.sourceTransform = Camera.main.transform;
+        lookAtConstraint.SetSource(0, source);
     }
 
     private bool Check() {

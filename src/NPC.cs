@@ -14,7 +14,7 @@ public class NPC : Entity {
     private Rigidbody rb;
     [SerializeField] private Transform weaponHolder;
     private IWeapon weapon;
-    private bool check = false;
+    private bool weaponLookedUp = false;
 
     public override void Awake() {
         base.Awake();
@@ -68,13 +68,13 @@ public class NPC : Entity {
             return;
         }
 
-        // check records that a weapon lookup was already tried, so an NPC without a weapon stops
-        // attacking for good.
-        if (weapon == null && check) return;
+        // weaponLookedUp records that a weapon lookup was already tried, so an NPC without a weapon
+        // stops attacking for good.
+        if (weapon == null && weaponLookedUp) return;
         focusedEntity = entity;
         currentAction = NPCAction.Attacking;
         if (weapon == null) {
-            check = true;
+            weaponLookedUp = true;
             if (weaponHolder.childCount <= 0) return;
             weapon = weaponHolder.GetChild(0)?.GetComponent<IWeapon>();
             item = weapon as Item;
@@ -82,7 +82,7 @@ public class NPC : Entity {
 
         var attackRange = 2f;
         if (weapon is Gun) attackRange = 15f;
-        else if (weapon is Stick bs) attackRange = bs.HitRadius;
+        else if (weapon is Stick stick) attackRange = stick.HitRadius;
 
         // Guns fight from 15 units, sticks from their hit radius, and anything else from 2.
         if (Vector3.Distance(transform.position, focusedEntity.transform.position) > attackRange) {
@@ -93,10 +93,10 @@ public class NPC : Entity {
             if (weapon is Gun) {
                 var pos = new Vector3(entity.transform.position.x, transform.position.y,entity.transform.position.z);
                 var v = entity.GetComponent<Rigidbody>().velocity;
-                var offset= Vector3.Distance(transform.position, entity.transform.position);
+                var distance= Vector3.Distance(transform.position, entity.transform.position);
                 // Aims ahead on the horizontal plane by velocity times distance; a target 10 away
                 // moving 2 per second is led by 20 units.
-                transform.LookAt(pos + Vector3.Scale(v,new Vector3(1,0,1))*offset);
+                transform.LookAt(pos + Vector3.Scale(v,new Vector3(1,0,1))*distance);
             }
 
             if (item != null) item.PickUp(this);

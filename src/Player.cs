@@ -32,7 +32,7 @@ public class Player : Entity
     private Transform firstPerson, thirdPerson;
     [SerializeField] public Transform body;
     private Rigidbody rb;
-    private float s = 0;
+    private float headBobPhase = 0;
     [SerializeField] private Transform groundPos;
 
     public Canvas InteractableMenu => interactableMenu;
@@ -266,7 +266,7 @@ public class Player : Entity
 
         Vector2 v = input.actions["move"].ReadValue<Vector2>();
         Vector3 m = new Vector3(v.x, 0, v.y).normalized;
-        Vector3 lookDir = new Vector3(0, 0, 0);
+        Vector3 moveDir = new Vector3(0, 0, 0);
             
         if (thirdPersonTest && thirdPersonCamera)
         {
@@ -277,20 +277,20 @@ public class Player : Entity
                 float angle = Mathf.Atan2(m.x, m.z) * Mathf.Rad2Deg + thirdPerson.eulerAngles.y;
                 head.rotation = Quaternion.Euler(0, angle, 0);
                 body.rotation = Quaternion.Euler(0, angle, 0);
-                lookDir = Quaternion.Euler(0, thirdPerson.eulerAngles.y, 0) * m;
+                moveDir = Quaternion.Euler(0, thirdPerson.eulerAngles.y, 0) * m;
             }
         }
         else
         {
-            lookDir = Quaternion.Euler(0, thirdPersonTest ? thirdPerson.eulerAngles.y : head.localEulerAngles.y, 0) * m;
+            moveDir = Quaternion.Euler(0, thirdPersonTest ? thirdPerson.eulerAngles.y : head.localEulerAngles.y, 0) * m;
         }
         // The last non-zero direction is kept so the direction marker keeps pointing after input
         // stops.
-        if (lookDir.magnitude > 0) lastDir = lookDir;
+        if (moveDir.magnitude > 0) lastDir = moveDir;
 
         if (playerDirection) playerDirection.position = Vector3.Lerp(playerDirection.position, transform.position + lastDir, 10 * Time.deltaTime);
 
-        transform.position += lookDir * (moveSpeed * Time.unscaledDeltaTime);
+        transform.position += moveDir * (moveSpeed * Time.unscaledDeltaTime);
         
         // The ground check casts 0.25 units down from groundPos, ignoring the FirstPersonIgnore
         // layer.
@@ -306,12 +306,12 @@ public class Player : Entity
         {
             // The bob phase grows with input strength; with speed 0.25 at full input, one bob
             // cycle takes about 25 frames.
-            s += v.magnitude * cameraMovementShakeSpeed;
-            firstPerson.localPosition = new Vector3(0, Mathf.Sin(s) * cameraMovementShakeMagnitude, 0);
+            headBobPhase += v.magnitude * cameraMovementShakeSpeed;
+            firstPerson.localPosition = new Vector3(0, Mathf.Sin(headBobPhase) * cameraMovementShakeMagnitude, 0);
         }
         else
         {
-            s = 0;
+            headBobPhase = 0;
             firstPerson.localPosition =
                 Vector3.Lerp(firstPerson.localPosition, Vector3.zero, 10 * Time.unscaledDeltaTime);
         }

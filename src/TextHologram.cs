@@ -14,7 +14,7 @@ public class TextHologram : MonoBehaviour {
 
     /// <summary>
     /// Expects children named Title, Subtitle and Description. The label starts invisible at the
-    /// parent's origin until UpdateThing fades it in.
+    /// parent's origin until UpdateVisibility fades it in.
     /// </summary>
     private void Awake() {
         text = transform.Find("Title").GetComponent<TextMeshProUGUI>();
@@ -44,7 +44,7 @@ public class TextHologram : MonoBehaviour {
             10f * Time.deltaTime);
     }
 
-    public void UpdateThing(bool shouldDisplay) {
+    public void UpdateVisibility(bool shouldDisplay) {
         text.DOFade(shouldDisplay ? 1 : 0, dur);
         subtitle.DOFade(shouldDisplay ? 1 : 0, dur);
         description.DOFade(shouldDisplay ? 1 : 0, dur);

@@ -30,10 +30,9 @@ namespace Telepathy {
         /// </summary>
         public void Enqueue(ArraySegment<byte> message) {
             lock (this) {
-                var s = pool.Take();
-                Buffer.BlockCopy(message.Array!, message.Offset, s, 0, message.Count);
-                var n = new ArraySegment<byte>(s, 0, message.Count);
-                queue.Enqueue(n);
+                var buffer = pool.Take();
+                Buffer.BlockCopy(message.Array!, message.Offset, buffer, 0, message.Count);
+                queue.Enqueue(new ArraySegment<byte>(buffer, 0, message.Count));
             }
         }
 
