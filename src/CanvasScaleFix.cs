@@ -15,7 +15,7 @@ public class CanvasScaleFix : MonoBehaviour
         // The rect is square, with both sides equal to the screen height.
         rect.sizeDelta = new Vector2(Screen.height, Screen.height);
 
-        float aspect = (float)Screen.width / (float)Screen.height;
+        float aspect = (float)Screen.width / Screen.height;
 
         // Integer division, so an odd width loses its half pixel.
         float s = Screen.width/2;

@@ -41,8 +41,7 @@ public class DisplayFPS : MonoBehaviour
 	{
 		// 0 to 60 FPS maps to hue 0 to 120 degrees, from red to green; 30 FPS gives yellow.
 		float H = Mathf.Clamp(fps, 0, 60) * 2 / 360;
-		Color color = Color.HSVToRGB(Mathf.Clamp(H, 0, 1), 1, 1);
-		return color;
+		return Color.HSVToRGB(Mathf.Clamp(H, 0, 1), 1, 1);
 	}
 
 	float nextUpdate = 0;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Animations;
@@ -18,7 +17,6 @@ public class Healthbar : MonoBehaviour {
     if(!camera) return;
     GetComponentInChildren<Canvas>().worldCamera = camera;
 
-    var sources              = new List<ConstraintSource>();
     var worldCameraSource    = new ConstraintSource();
     worldCameraSource.sourceTransform = camera.transform;
     worldCameraSource.weight = 1;

@@ -136,7 +136,7 @@ public class Item : MonoBehaviour {
         }
 
         rb.isKinematic = !isDropped;
-        SetLayer(transform, 7);
+        SetLayer(transform, LayerMask.NameToLayer("FirstPersonIgnore"));
         onPickUp?.Invoke();
 
         return true;

@@ -11,10 +11,6 @@ public class MultiplayerServer : MonoBehaviour
     
     void ApprovalCheck(NetworkManager.ConnectionApprovalRequest request, NetworkManager.ConnectionApprovalResponse response)
 	{
-		ulong clientId = request.ClientNetworkId;
-		
-		byte[] connectionData = request.Payload;
-
         response.Approved = true;
         response.CreatePlayerObject = true;
         // A null hash spawns the NetworkManager's default player prefab.

@@ -197,7 +197,7 @@ public class Player : Entity
         // division would truncate to 0 or 1.
         if (healthBar) healthBar.value = Health / MaxHealth;
         // Indicator alpha rises as health falls: at 25 of 100 health, alpha is 0.75.
-        if (damageIndicator) damageIndicator.color = new Color(1, 0, 0, 1 - Health / (float)MaxHealth);
+        if (damageIndicator) damageIndicator.color = new Color(1, 0, 0, 1 - Health / MaxHealth);
 
         if (died && playerDirection) playerDirection.position = transform.position;
         
@@ -220,7 +220,7 @@ public class Player : Entity
             {
                 Ray r = new Ray(head.position, head.forward);
                 Debug.DrawRay(r.origin, r.direction, Color.red, 1);
-                if (Physics.Raycast(r, out RaycastHit hit, Mathf.Infinity, (int)LayerMask.GetMask("UI")))
+                if (Physics.Raycast(r, out RaycastHit hit, Mathf.Infinity, LayerMask.GetMask("UI")))
                 {
                     Debug.DrawRay(r.origin, hit.point, Color.blue, 1);
                     var button = hit.collider.gameObject.GetComponent<Button>();
@@ -243,8 +243,7 @@ public class Player : Entity
             {
                 // While paused or dead, yaw stays within 45 degrees either side of the body's yaw,
                 // so the view stays on the menu.
-                float a = Mathf.Clamp(rotation.x, body.transform.localEulerAngles.y - LIMIT_ANGLE, body.transform.localEulerAngles.y + LIMIT_ANGLE);
-                rotation.x = a;
+                rotation.x = Mathf.Clamp(rotation.x, body.transform.localEulerAngles.y - LIMIT_ANGLE, body.transform.localEulerAngles.y + LIMIT_ANGLE);
             }
             
             head.localEulerAngles = new Vector3(rotation.y, rotation.x, 0);

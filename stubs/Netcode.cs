@@ -18,10 +18,7 @@ namespace Unity.Netcode {
     }
 
     public class NetworkManager : Behaviour {
-        public struct ConnectionApprovalRequest {
-            public ulong ClientNetworkId;
-            public byte[] Payload;
-        }
+        public struct ConnectionApprovalRequest { }
 
         public class ConnectionApprovalResponse {
             public bool Approved, CreatePlayerObject, Pending;
@@ -59,7 +56,7 @@ namespace Unity.Netcode {
                 return false;
             }
             IsServer = IsHost = IsClient = true;
-            var response = Approve(0);
+            var response = Approve();
             if (response.Approved) {
                 if (response.CreatePlayerObject) SpawnPlayer(response);
                 Connected(0);
@@ -90,9 +87,9 @@ namespace Unity.Netcode {
             IsClient = IsServer = IsHost = false;
         }
 
-        ConnectionApprovalResponse Approve(ulong clientId) {
+        ConnectionApprovalResponse Approve() {
             var response = new ConnectionApprovalResponse { Approved = true, CreatePlayerObject = true };
-            ConnectionApprovalCallback?.Invoke(new ConnectionApprovalRequest { ClientNetworkId = clientId, Payload = Array.Empty<byte>() }, response);
+            ConnectionApprovalCallback?.Invoke(new ConnectionApprovalRequest(), response);
             return response;
         }
 
@@ -118,7 +115,7 @@ namespace Unity.Netcode {
                 var client = listener.AcceptTcpClient();
                 clients.Add(client);
                 var id = nextClientId++;
-                var r = Approve(id);
+                var r = Approve();
                 Vector3 p = r.Position ?? Vector3.zero;
                 Quaternion q = r.Rotation ?? Quaternion.identity;
                 var line = string.Join(" ", r.Approved ? 1 : 0, r.CreatePlayerObject ? 1 : 0, id, F(p.x), F(p.y), F(p.z), F(q.x), F(q.y), F(q.z), F(q.w)) + "\n";
